@@ -362,7 +362,7 @@ namespace Ecu.Tools
             row_num = 1;
             foreach (ServiceCommand cmd in TCO_CMDList)
             {
-                rows.Add(new ResultRow(row_num.ToString(), cmd.Name, "", "尚未校对"));
+                rows.Add(new ResultRow((row_num++).ToString(), cmd.Name, "", "尚未校对"));
             }
             this.objectListView1.SetObjects(rows);
             #endregion
@@ -532,7 +532,7 @@ namespace Ecu.Tools
                         year_raw += (uint)(16 * (m_receivedData[i] >> 4));
                         year_raw += (uint)(m_receivedData[i] & 0xF);
                     }
-                    if (!uint.TryParse(year_raw.ToString("Y"), out year))
+                    if (!uint.TryParse(year_raw.ToString("X"), out year))
                         return false;
                     year += 2000;
                     for (i = 1; i < 2; i++)
@@ -700,6 +700,12 @@ namespace Ecu.Tools
             {
                 progress_curr += 1;
                 ProgressBarValueCurr((int)progress_curr);
+
+                if (cmd.ReadReq == "N/A")
+                {
+                    m_cmd_index++;
+                    continue;
+                }
 
                 byte[] data = HexToBytes(cmd.ReadReq);
                 byte[] sendbuff = new byte[2 + data.Length];
@@ -897,16 +903,16 @@ namespace Ecu.Tools
             #region ECU Write
             foreach (ServiceCommand cmd in TCO_CMDList)
             {
-                byte[] data = HexToBytes(cmd.WriteReq);
                 byte[] write_data = null;
                 progress_curr += 1;
                 ProgressBarValueCurr((int)progress_curr);
 
-                if (!DataGridViewCNCOVERFlag(m_cmd_index))
+                if (cmd.WriteReq == "N/A" || !DataGridViewCNCOVERFlag(m_cmd_index))
                 {
                     m_cmd_index += 1;
                     continue;
                 }
+                byte[] data = HexToBytes(cmd.WriteReq);
 
                 string m_calced_data = "";
                 if (WriteDataProc(cmd.CaclType, DataGridViewCMDFlag(m_cmd_index), ref write_data, ref m_calced_data))
