@@ -11,7 +11,7 @@ namespace Ecu.Tools
         public API fc_API;
         public Device fc_Device;
         private Channel fc_Channel;
-        private byte fi_TesterAddress;
+        private byte fc_TesterAddress;
 
         public bool fi_ConnectDevice(uint m_baud)
         {
@@ -35,7 +35,7 @@ namespace Ecu.Tools
             {
                 fc_Channel.SetConfig(Parameter.DATA_RATE, (int)m_baud);
                 fc_Channel.SetConfig((Parameter)m_parameter, m_value);
-                fi_TesterAddress = m_value;
+                fc_TesterAddress = m_value;
                 return true;
             }
             catch (Exception ex)
@@ -53,8 +53,8 @@ namespace Ecu.Tools
 
             try
             {
-                Message answer = fc_Channel.FastInit(new Message(new byte[] { 0x81, m_target, fi_TesterAddress, 0x81 }));
-                return answer != null && answer.Data.Length > 3 && answer.Data[3] == 0xC1;
+                Message answer = fc_Channel.FastInit(new Message(new byte[] { 0x81, m_target, fc_TesterAddress, 0x81 }));
+                return answer.Data.Length > 3 && answer.Data[3] == 0xC1;
             }
             catch (Exception ex)
             {

@@ -113,10 +113,6 @@ namespace BrightIdeasSoftware
                 return;
             }
             int column = hit.Item.SubItems.IndexOf(hit.SubItem);
-            if (column == 0 && e.X < hit.Item.Bounds.Left + 20)
-            {
-                return; // the row's check box
-            }
             StartCellEdit(hit.Item, column);
         }
 
