@@ -538,13 +538,13 @@ namespace Ecu.Tools
                     for (i = 1; i < 2; i++)
                     {
                         month *= 256;
-                        month += (uint)(16 * (m_receivedData[i] >> 4));
+                        month += (uint)(10 * (m_receivedData[i] >> 4));
                         month += (uint)(m_receivedData[i] & 0xF);
                     }
                     for (i = 2; i < 3; i++)
                     {
                         day *= 256;
-                        day += (uint)(16 * (m_receivedData[i] >> 4));
+                        day += (uint)(10 * (m_receivedData[i] >> 4));
                         day += (uint)(m_receivedData[i] & 0xF);
                     }
                     m_calced_data = string.Format("{0}年{1}月{2}日", year, month, day);
@@ -565,13 +565,13 @@ namespace Ecu.Tools
                     if (duration < 0)
                     {
                         seconds = (int)(0 - duration);
-                        remainder = (byte)(seconds % 60 & 0xFF);
+                        remainder = (byte)(seconds % 3600 / 60 & 0xFF);
                         hours = (byte)(seconds / 3600 & 0xFF);
                         m_calced_data = string.Format("{0}:{1}", hours.ToString("D2"), remainder.ToString("D2"));
                     }
                     else
                     {
-                        remainder = (byte)(seconds % 60 & 0xFF);
+                        remainder = (byte)(seconds % 3600 / 60 & 0xFF);
                         hours = (byte)(seconds / 3600 & 0xFF);
                         m_calced_data = string.Format("{0}:{1}", hours.ToString("D2"), remainder.ToString("D2"));
                     }
@@ -858,7 +858,11 @@ namespace Ecu.Tools
                     return true;
                 case CalcKind.ShortValue:
                     CmdBytes = new byte[2];
-                    uint PulseCoeff = uint.Parse(m_text);
+                    uint PulseCoeff = 0;
+                    if (!uint.TryParse(m_text, out PulseCoeff))
+                    {
+                        return false;
+                    }
                     CmdBytes[0] = (byte)PulseCoeff;
                     for (int num = 1; num < 2; num++)
                     {
@@ -867,10 +871,10 @@ namespace Ecu.Tools
                     }
                     return true;
                 case CalcKind.LongValue:
-                    CmdBytes = new byte[2];
+                    CmdBytes = new byte[4];
                     uint long_value = uint.Parse(m_text);
                     CmdBytes[0] = (byte)long_value;
-                    for (int l = 1; l < 2; l++)
+                    for (int l = 1; l < 4; l++)
                     {
                         long_value = long_value >> 8;
                         CmdBytes[l] = (byte)long_value;
@@ -883,9 +887,13 @@ namespace Ecu.Tools
                         return false;
                     }
                     CmdBytes = new byte[3];
-                    CmdBytes[0] = byte.Parse(str[1]);
-                    CmdBytes[1] = (byte)(int.Parse(str[2]) * 4);
-                    CmdBytes[2] = (byte)(int.Parse(str[0].Substring(2)) + 15);
+                    int bcd_day = 0, bcd_year = 0;
+                    if (str[0].Length < 2 || !byte.TryParse(str[1], out CmdBytes[0]) || !int.TryParse(str[2], out bcd_day) || !int.TryParse(str[0].Substring(2), out bcd_year))
+                    {
+                        return false;
+                    }
+                    CmdBytes[1] = (byte)(bcd_day * 4);
+                    CmdBytes[2] = (byte)(bcd_year + 15);
                     return true;
                 default:
                     return false;
@@ -1013,7 +1021,7 @@ namespace Ecu.Tools
 
         private void WorkerFinishCallBack(object sender, RunWorkerCompletedEventArgs e)
         {
-            bool result = (bool)e.Result;
+            bool result = e.Error == null && (bool)e.Result;
             DataGridViewAutoSize();
             ControlsEnabled();
         }

@@ -78,10 +78,10 @@ namespace Ecu.Tools.Tests
         [Fact]
         public void ReadShowsEachItemByItsKind()
         {
-            Start(Session + "1A 8A = 32 30 32 34\n1A 91 = 24 05 09\n1A 80 = 61 1C 00 00\n1A 87 = 00 F1 53 65\n"
+            Start(Session + "1A 8A = 32 30 32 34\n1A 91 = 24 12 31\n1A 80 = 61 1C 00 00\n1A 87 = 00 F1 53 65\n"
                 + "1A 84 = 39 30 00 00\n1A 85 = D2 04\n1A 93 = 78 56 34 12\n");
             Click("btn_Diagnostic", "Done");
-            string[] values = { "2024", "2024年5月9日", "02:05", "2023-11-14 22:13:20", "61.7", "1234", "305419896", "NA", "" };
+            string[] values = { "2024", "2024年12月31日", "02:01", "2023-11-14 22:13:20", "61.7", "1234", "305419896", "NA", "" };
             string[] results = { "Pass", "Pass", "Pass", "Pass", "Pass", "Pass", "Pass", "Fail", "尚未校对" };
             Assert.Equal(values, Enumerable.Range(1, 9).Select(i => Cell(i, 2)));
             Assert.Equal(results, Enumerable.Range(1, 9).Select(i => Cell(i, 3)));
@@ -104,20 +104,23 @@ namespace Ecu.Tools.Tests
             ObjectListView list = Find<ObjectListView>("objectListView1");
             object[] rows = list.Objects.Cast<object>().ToArray();
 
-            list.GetColumn(2).AspectPutter(rows[9], "2024-5");
-            list.GetColumn(2).AspectPutter(rows[10], "1234");
-            list.RefreshObject(rows[9]);
-            list.RefreshObject(rows[10]);
+            Action<int, string> edit = (row, text) => { list.GetColumn(2).AspectPutter(rows[row], text); list.RefreshObject(rows[row]); };
+
+            edit(9, "2024-5");
+            edit(10, "");
             list.Items[0].Checked = true;
             list.Items[9].Checked = true;
             list.Items[10].Checked = true;
             Click("btn_readContents", "Done");
-            Assert.Equal(new[] { "Pass", "NA", "Pass" }, new[] { Cell(0, 3), Cell(9, 3), Cell(10, 3) });
+            Assert.Equal(new[] { "Pass", "NA", "NA" }, new[] { Cell(0, 3), Cell(9, 3), Cell(10, 3) });
 
-            list.GetColumn(2).AspectPutter(rows[9], "2024-5-9");
-            list.GetColumn(2).AspectPutter(rows[10], "4321");
-            list.RefreshObject(rows[9]);
-            list.RefreshObject(rows[10]);
+            edit(9, "2024-x-9");
+            edit(10, "1234");
+            Click("btn_readContents", "Done");
+            Assert.Equal(new[] { "NA", "Pass" }, new[] { Cell(9, 3), Cell(10, 3) });
+
+            edit(9, "2024-5-9");
+            edit(10, "4321");
             list.Items[10].Checked = false;
             Click("btn_readContents", "Done");
             Assert.Equal("Pass", Cell(9, 3));
