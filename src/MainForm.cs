@@ -649,37 +649,37 @@ namespace Ecu.Tools
             switch (index)
             {
                 case 1:
-                    message.e4_Data = HexToBytes("");
+                    message.Data = HexToBytes("");
                     return true;
                 case 2:
-                    message.e4_Data = HexToBytes("");
+                    message.Data = HexToBytes("");
                     return true;
                 case 3:
-                    message.e4_Data = HexToBytes("");
+                    message.Data = HexToBytes("");
                     return true;
                 case 4:
-                    message.e4_Data = HexToBytes("");
+                    message.Data = HexToBytes("");
                     return true;
                 case 5:
-                    message.e4_Data = HexToBytes("");
+                    message.Data = HexToBytes("");
                     return true;
                 case 6:
-                    message.e4_Data = HexToBytes("");
+                    message.Data = HexToBytes("");
                     return true;
                 case 7:
-                    message.e4_Data = HexToBytes("");
+                    message.Data = HexToBytes("");
                     return true;
                 case 8:
-                    message.e4_Data = HexToBytes("");
+                    message.Data = HexToBytes("");
                     return true;
                 case 9:
-                    message.e4_Data = HexToBytes("");
+                    message.Data = HexToBytes("");
                     return true;
                 case 10:
-                    message.e4_Data = HexToBytes("");
+                    message.Data = HexToBytes("");
                     return true;
                 case 11:
-                    message.e4_Data = HexToBytes("");
+                    message.Data = HexToBytes("");
                     return true;
                 default:
                     return false;
@@ -727,7 +727,7 @@ namespace Ecu.Tools
                     continue;
                 }
 
-                if (DataPrase(response.e4_Data.Skip<byte>(data.Length).ToArray<byte>(), response.e4_Data.Length - data.Length, cmd.CaclType, ref data_readout))
+                if (DataPrase(response.Data.Skip<byte>(data.Length).ToArray<byte>(), response.Data.Length - data.Length, cmd.CaclType, ref data_readout))
                 {
                     DataGridViewCPMSUpdate(m_cmd_index, data_readout);
                     DataGridViewCNColUpdate(m_cmd_index++, "Pass");

@@ -99,7 +99,7 @@ namespace Ecu.Tools
                 if (data.Length < 1 || data[0] == 0x7F)
                     return false;
 
-                m_message.e4_Data = data;
+                m_message.Data = data;
                 return true;
             }
             catch (Exception ex)
@@ -112,6 +112,6 @@ namespace Ecu.Tools
 
     public class PassThruMessage
     {
-        public byte[] e4_Data;
+        public byte[] Data;
     }
 }
