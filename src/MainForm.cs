@@ -481,11 +481,11 @@ namespace Ecu.Tools
         {
             PassThruMessage response = new PassThruMessage();
 
-            device.fi_ConnectDevice(10400u);
+            device.fi_ConnectDevice(Baud.ISO14230);
 
             Thread.Sleep(100);
 
-            if (!device.fi_SendMessage(ECU_TESTER, 4, 10400u))
+            if (!device.fi_SendMessage(ECU_TESTER, Parameter.NODE_ADDRESS, Baud.ISO14230))
                 return false;
 
             Thread.Sleep(100);

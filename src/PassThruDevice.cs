@@ -13,11 +13,11 @@ namespace Ecu.Tools
         private Channel fc_Channel;
         private byte fc_TesterAddress;
 
-        public bool fi_ConnectDevice(uint m_baud)
+        public bool fi_ConnectDevice(Baud m_baud)
         {
             try
             {
-                fc_Channel = fc_Device.GetChannel(Protocol.ISO14230, (Baud)m_baud, ConnectFlag.NONE);
+                fc_Channel = fc_Device.GetChannel(Protocol.ISO14230, m_baud, ConnectFlag.NONE);
                 return true;
             }
             catch (Exception ex)
@@ -28,13 +28,13 @@ namespace Ecu.Tools
             }
         }
 
-        // SET_CONFIG: DATA_RATE to the baud, the given parameter (4: NODE_ADDRESS) to the tester's address
-        public bool fi_SendMessage(byte m_value, int m_parameter, uint m_baud)
+        // SET_CONFIG: DATA_RATE to the baud, the given parameter (NODE_ADDRESS) to the tester's address
+        public bool fi_SendMessage(byte m_value, Parameter m_parameter, Baud m_baud)
         {
             try
             {
                 fc_Channel.SetConfig(Parameter.DATA_RATE, (int)m_baud);
-                fc_Channel.SetConfig((Parameter)m_parameter, m_value);
+                fc_Channel.SetConfig(m_parameter, m_value);
                 fc_TesterAddress = m_value;
                 return true;
             }
