@@ -176,13 +176,7 @@ namespace Ecu.Tools
             }
             else
             {
-                List<ResultRow> rows = new List<ResultRow>();
-
-                System.Collections.IEnumerable objects = objectListView1.Objects;
-
-                rows = objects.Cast<ResultRow>().ToList();
-
-                System.String str = objectListView1.GetColumn(3).GetStringValue(rows[m_rowIndex]);
+                List<ResultRow> rows = objectListView1.Objects.Cast<ResultRow>().ToList();
 
                 ResultRow row = rows[m_rowIndex];
                 row.columnstatus = m_txt;
@@ -199,13 +193,7 @@ namespace Ecu.Tools
             }
             else
             {
-                List<ResultRow> rows = new List<ResultRow>();
-
-                System.Collections.IEnumerable objects = objectListView1.Objects;
-
-                rows = objects.Cast<ResultRow>().ToList();
-
-                System.String str = objectListView1.GetColumn(2).GetStringValue(rows[m_rowIndex]);
+                List<ResultRow> rows = objectListView1.Objects.Cast<ResultRow>().ToList();
 
                 ResultRow row = rows[m_rowIndex];
                 row.columndata = m_txt;
@@ -232,13 +220,11 @@ namespace Ecu.Tools
             if (objectListView1.InvokeRequired)
             {
                 GetItemSubTextHandler function = new GetItemSubTextHandler(DataGridViewCMDFlag);
-                string str = (string)Invoke(function, new object[] { m_rowIndex});
-                return str;
+                return (string)Invoke(function, new object[] { m_rowIndex});
             }
             else
             {
-                string issend = objectListView1.Items[m_rowIndex].SubItems[2].Text;
-                return issend;
+                return objectListView1.Items[m_rowIndex].SubItems[2].Text;
             }
         }
 
@@ -247,13 +233,11 @@ namespace Ecu.Tools
             if (objectListView1.InvokeRequired)
             {
                 GetItemCheckedHandler function = new GetItemCheckedHandler(DataGridViewCNCOVERFlag);
-                bool m_flag = (bool)this.Invoke(function, new object[] { m_rowIndex });
-                return m_flag;
+                return (bool)this.Invoke(function, new object[] { m_rowIndex });
             }
             else
             {
-                bool m_flag = objectListView1.Items[m_rowIndex].Checked;
-                return m_flag;
+                return objectListView1.Items[m_rowIndex].Checked;
             }
         }
 
@@ -727,7 +711,7 @@ namespace Ecu.Tools
                     continue;
                 }
 
-                if (DataPrase(response.Data.Skip<byte>(data.Length).ToArray<byte>(), response.Data.Length - data.Length, cmd.CaclType, ref data_readout))
+                if (DataPrase(response.Data.Skip(data.Length).ToArray(), response.Data.Length - data.Length, cmd.CaclType, ref data_readout))
                 {
                     DataGridViewCPMSUpdate(m_cmd_index, data_readout);
                     DataGridViewCNColUpdate(m_cmd_index++, "Pass");
@@ -967,7 +951,7 @@ namespace Ecu.Tools
                 {
                     if (device.fc_API == null)
                     {
-                        device.fc_API = APIFactory.GetAPI(APIFactory.GetAPIinfo().ElementAt<APIInfo>(deviceIndex).Filename);
+                        device.fc_API = APIFactory.GetAPI(APIFactory.GetAPIinfo().ElementAt(deviceIndex).Filename);
                     }
                     if (device.fc_Device == null)
                     {
@@ -1021,7 +1005,6 @@ namespace Ecu.Tools
 
         private void WorkerFinishCallBack(object sender, RunWorkerCompletedEventArgs e)
         {
-            bool result = e.Error == null && (bool)e.Result;
             DataGridViewAutoSize();
             ControlsEnabled();
         }
@@ -1042,7 +1025,6 @@ namespace Ecu.Tools
 
         private void objectListView1_ItemChecked(object sender, ItemCheckedEventArgs e)
         {
-            bool m_flag = e.Item.Checked;
         }
 
         private void checkBox2_CheckedChanged(object sender, EventArgs e)
