@@ -439,7 +439,7 @@ namespace Ecu.Tools
             return bytes;
         }
 
-        private void btn_readContents_Click(object sender, EventArgs e)
+        private void btn_Diagnostic_Click(object sender, EventArgs e)
         {
             read_write_flag = true;
             if (register_func.IsBusy != true)
@@ -534,7 +534,7 @@ namespace Ecu.Tools
                     m_calced_data = string.Format("{0}年{1}月{2}日", year, month, day);
                     return true;
                 case CalcKind.Duration:
-                    byte remainder = 0;
+                    byte minutes = 0;
                     byte hours = 0;
                     int seconds = 0;
                     if (m_receivedLength < 4)
@@ -549,15 +549,15 @@ namespace Ecu.Tools
                     if (duration < 0)
                     {
                         seconds = (int)(0 - duration);
-                        remainder = (byte)(seconds % 3600 / 60 & 0xFF);
+                        minutes = (byte)(seconds % 3600 / 60 & 0xFF);
                         hours = (byte)(seconds / 3600 & 0xFF);
-                        m_calced_data = string.Format("{0}:{1}", hours.ToString("D2"), remainder.ToString("D2"));
+                        m_calced_data = string.Format("{0}:{1}", hours.ToString("D2"), minutes.ToString("D2"));
                     }
                     else
                     {
-                        remainder = (byte)(seconds % 3600 / 60 & 0xFF);
+                        minutes = (byte)(seconds % 3600 / 60 & 0xFF);
                         hours = (byte)(seconds / 3600 & 0xFF);
-                        m_calced_data = string.Format("{0}:{1}", hours.ToString("D2"), remainder.ToString("D2"));
+                        m_calced_data = string.Format("{0}:{1}", hours.ToString("D2"), minutes.ToString("D2"));
                     }
                     return true;
                 case CalcKind.Timestamp:
@@ -1083,7 +1083,7 @@ namespace Ecu.Tools
             this.btn_Diagnostic.TabIndex = 1;
             this.btn_Diagnostic.Text = "一键诊断";
             this.btn_Diagnostic.UseVisualStyleBackColor = true;
-            this.btn_Diagnostic.Click += new System.EventHandler(this.btn_readContents_Click);
+            this.btn_Diagnostic.Click += new System.EventHandler(this.btn_Diagnostic_Click);
             // 
             // btn_readContents
             // 
